@@ -129,7 +129,8 @@ public partial class App : Application
             desktop.MainWindow.Position = new PixelPoint((int)ConfigurationFile.WindowPositionX, (int)ConfigurationFile.WindowPositionY);
 
             // Settings are saved only under the desktop lifetime, where this handler is attached.
-            desktop.Exit += OnExit;
+            // Closing comes before MainWindow's Closed handler ends the process.
+            desktop.MainWindow.Closing += OnExit;
         }
 
         base.OnFrameworkInitializationCompleted();

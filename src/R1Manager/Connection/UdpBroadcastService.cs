@@ -82,7 +82,7 @@ namespace R1Manager.Connection
             }
         }
 
-        private static void DisconnectVinda(Vinda vinda)
+        public static void DisconnectVinda(Vinda vinda)
         {
             try
             {
@@ -219,7 +219,7 @@ namespace R1Manager.Connection
                                 MasterConnected = requestL2SUpdate == "1",
                                 SettingsChanged = (int)UInt32.MinValue
                             };
-                            vinduList.Add(vinda);
+                            AddInSavedOrder(vinda);
                         }
                     }
                 }
@@ -314,6 +314,17 @@ namespace R1Manager.Connection
                 TcpService.SendMasterMessage("<DNG><PCC></DNG>", unitIPAddress, vinduList[index].vinduSocket);
             }
         }
+
+        // A machine with a saved order (MainWindow.VindaDrop writes it) goes before the first listed
+        // machine with a later one; one with none goes last.
+        private static void AddInSavedOrder(Vinda vinda)
+        {
+            int order = SavedOrder(vinda);
+            vinduList.Insert(order < 0 ? vinduList.Count : vinduList.TakeWhile(v => SavedOrder(v) <= order).Count(), vinda);
+        }
+
+        private static int SavedOrder(Vinda vinda) =>
+            (Avalonia.Application.Current as App)?.ConfigurationFile?.Vindas.FirstOrDefault(v => v.SerialNumber == vinda.SerialNumber)?.Order ?? -1;
 
         public static int FindVindaBySerial(string ser)
         {
@@ -519,7 +530,7 @@ namespace R1Manager.Connection
                     VindaConnected = true,
                     SettingsChanged = (int)UInt32.MinValue
                 };
-                vinduList.Add(vinda);
+                AddInSavedOrder(vinda);
             }
         }
 

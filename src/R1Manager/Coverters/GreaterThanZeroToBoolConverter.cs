@@ -1,21 +1,41 @@
+using Avalonia.Data.Converters;
 using System;
 using System.Globalization;
 
-using Avalonia.Data.Converters;
-using Avalonia.Data;
-
-namespace R1Manager.Coverters;
-
-public class GreaterThanZeroToBoolConverter : IValueConverter
+namespace R1Manager.Coverters
 {
-    public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+    /// <summary>
+    /// Converts an integer or double value to a boolean based on whether it's greater than zero.
+    /// Used for button enable/disable states in the UI.
+    /// </summary>
+    public class GreaterThanZeroToBoolConverter : IValueConverter
     {
-        // Expects a boxed double; only strictly positive values give true, zero gives false.
-        return (double)value > 0;
-    }
+        public object Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
+        {
+            if (value is int intValue)
+                return intValue > 0;
+            if (value is double doubleValue)
+                return doubleValue > 0;
+            if (value is long longValue)
+                return longValue > 0;
 
-    public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-    {
-        return new BindingNotification(new NotSupportedException("Error"), BindingErrorType.Error);
+            // Try to handle other numeric types
+            try
+            {
+                if (value != null)
+                {
+                    double numericValue = System.Convert.ToDouble(value);
+                    return numericValue > 0;
+                }
+            }
+            catch { }
+
+            return false;
+        }
+
+        public object ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
     }
 }

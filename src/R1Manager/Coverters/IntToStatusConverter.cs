@@ -1,20 +1,45 @@
+using Avalonia.Data.Converters;
 using System;
 using System.Globalization;
 
-using Avalonia.Data.Converters;
-
-namespace R1Manager.Coverters;
-
-public class IntToStatusConverter : IValueConverter
+namespace R1Manager.Coverters
 {
-    public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+    public class IntToStatusConverter : IValueConverter
     {
-        // Expects a boxed int; any other type fails on the cast. Output is text.
-        return (int)value < 0 ? "-" + (int)value : (int)value + "";
-    }
+        public object Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
+        {
+            bool isOff = value switch
+            {
+                int intValue => intValue == 0,
+                double doubleValue => doubleValue == 0.0,
+                _ => false
+            };
 
-    public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-    {
-        throw new NotSupportedException();
+            if (value is not (int or double))
+            {
+                return string.Empty;
+            }
+
+            var resourceKey = isOff ? "My.Strings.OffSettings" : "My.Strings.OnSettings";
+
+            try
+            {
+                if (Avalonia.Application.Current?.Resources != null &&
+                    Avalonia.Application.Current.Resources.TryGetResource(resourceKey, null, out var result))
+                {
+                    return result?.ToString() ?? (isOff ? "off" : "on");
+                }
+            }
+            catch
+            {
+            }
+
+            return isOff ? "off" : "on";
+        }
+
+        public object ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
     }
 }

@@ -1,22 +1,76 @@
+using Avalonia.Data.Converters;
 using System;
 using System.Globalization;
 
-using Avalonia.Data.Converters;
-using Avalonia.Data;
-
-namespace R1Manager.Coverters;
-
-public class MillimetersToMetersConverter : IValueConverter
+namespace R1Manager.Coverters
 {
-    public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+    public class MillimetersToMetersConverter : IValueConverter
     {
-        // Negative values show "-"; others are divided by 1000, e.g. 1500 gives "1.5", always with
-        // a dot separator.
-        return (double)value < 0 ? "-" : (value!=null ? System.Convert.ToString((double)value / 1000, CultureInfo.InvariantCulture) : 0);
-    }
+        public object Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
+        {
+            if (value is int intValue)
+            {
+                if ((Avalonia.Application.Current as App)?.CurrentUnit == "ft")
+                {
+                    return ((intValue) / 305).ToString() + " ft";
+                }
+                else if ((Avalonia.Application.Current as App)?.CurrentUnit == "fa")
+                {
+                    return ((intValue) / 1829).ToString() + " fa";
+                }
+                else
+                {
+                    return ((intValue) / 1000).ToString() + " m";
+                }
+            }
+            if (value is double doubleValue)
+            {
+                if ((Avalonia.Application.Current as App)?.CurrentUnit == "ft")
+                {
+                    var roundedFt = (doubleValue) / 305;
+                    if (roundedFt >= 100)
+                    {
+                        roundedFt = Math.Round(roundedFt);
+                    }
+                    else
+                    {
+                        roundedFt = Math.Round(roundedFt, 1);
+                    }
+                    return roundedFt.ToString() + " ft";
+                }
+                else if ((Avalonia.Application.Current as App)?.CurrentUnit == "fa")
+                {
+                    var roundedFa = (doubleValue) / 1829;
+                    if (roundedFa >= 100)
+                    {
+                        roundedFa = Math.Round(roundedFa);
+                    }
+                    else
+                    {
+                        roundedFa = Math.Round(roundedFa, 1);
+                    }
+                    return roundedFa.ToString() + " fa";
+                }
+                else
+                {
+                    var roundedM = (doubleValue) / 1000;
+                    if (roundedM >= 100)
+                    {
+                        roundedM = Math.Round(roundedM);
+                    }
+                    else
+                    {
+                        roundedM = Math.Round(roundedM, 1);
+                    }
+                    return roundedM.ToString() + " m";
+                }
+            }
+            return value;
+        }
 
-    public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-    {
-        return new BindingNotification(new NotSupportedException("Error"), BindingErrorType.Error);
+        public object ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
     }
 }

@@ -1,8 +1,6 @@
 using Avalonia;
 using Avalonia.Media.Imaging;
-using R1_Orders;
 using R1_Setup;
-using R1_Subs;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Net;
@@ -13,8 +11,6 @@ using System.Net.WebSockets;
 using System.Timers;
 using System.Threading;
 using System.Net.Http;
-using R1Server.Communication;
-using R1Server;
 
 namespace R1Manager.Shared
 {

@@ -48,11 +48,11 @@ namespace R1Manager.Views
                 if (lb is not null)
                 {
                     // Disable list selection bar drawn by ListBox
-                    lb.SelectionMode = SelectionMode.None;
                     lb.Focusable = false;
                     // Clearing the index right away keeps any item from staying selected.
                     lb.SelectionChanged += (s, ev) => { lb.SelectedIndex = -1; };
 
+                    DragDrop.SetAllowDrop(lb, true);
                     lb.AddHandler(DragDrop.DropEvent, VindaDrop);
                 }
             }

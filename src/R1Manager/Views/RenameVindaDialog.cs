@@ -8,10 +8,9 @@ using R1_Setup; // Vinda klasė iš Setup modulio
 
 namespace R1Manager.Views
 {
-    public class RenameVindaDialog : Window
+    public partial class RenameVindaDialog : Window
     {
         private Vinda _vinda;
-        internal TextBox NewNameBox;
         public string CurrentName { get; }
         public string NewName { get; set; }
         public RenameVindaDialog(Vinda vinda)
@@ -39,17 +38,6 @@ namespace R1Manager.Views
         private void Cancel_Click(object sender, RoutedEventArgs e)
         {
             this.Close(false);
-        }
-
-        public void InitializeComponent(bool loadXaml = true, bool attachDevTools = true)
-        {
-            if (loadXaml) {
-                AvaloniaXamlLoader.Load(this);
-            }
-            if (attachDevTools) {
-                this.AttachDevTools();
-            }
-            NewNameBox = this.FindNameScope()?.Find<TextBox>("NewNameBox");
         }
     }
 }
