@@ -1,0 +1,114 @@
+using System.Linq;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using Avalonia.VisualTree;
+using R1_Setup;
+using R1Manager.Connection;
+using R1Manager.Shared;
+using R1Manager.Views;
+using Xunit;
+
+namespace R1Manager.Tests;
+
+public class PanelJobTests
+{
+    [AvaloniaFact]
+    public void Management_status_marks_the_machine_connected_and_joins_its_socket()
+    {
+        _ = Harness.MainWindow;
+        UdpBroadcastService.MessageInputProcessing("<DNG><BST>CONN-1,0,0,0,0,0,150</BST></DNG>", "127.0.0.41");
+        // TcpService.HandleDevice registers each accepted connection by the machine's address.
+        var (socket, _) = Harness.Loopback("127.0.0.41");
+        SharedResources.vinduSockets.Add(socket);
+
+        UdpBroadcastService.MessageInputProcessing("<DNG><MST>CONN-1,4,15000,1,60000,245,200,63</MST></DNG>", "127.0.0.41");
+
+        var vinda = UdpBroadcastService.vinduList[UdpBroadcastService.FindVindaBySerial("CONN-1")];
+        Assert.True(vinda.VindaConnected);
+        Assert.Same(socket, vinda.vinduSocket);
+        Assert.Equal("CONN-1", socket.SerialNumber);
+        Assert.Equal(15000, vinda.DepthInMM);
+        Assert.Equal(24.5, vinda.Volt);
+        Assert.Equal(6.3, vinda.Amper);
+        Assert.True(vinda.Pseudobottom);
+    }
+
+    [AvaloniaFact]
+    public void Settings_set_the_values_and_the_panel_follows_the_fishing_system()
+    {
+        var (vinda, _) = Harness.ConnectedVinda("SET-1", "127.0.0.42");
+
+        UdpBroadcastService.MessageInputProcessing("<DNG><MSE><1>SET-1,<4826>6,<10111>42,<10114>900</MSE></DNG>", "127.0.0.42");
+        Assert.Equal(6, vinda.CurrentFishingSystem);
+        Assert.Equal(42, vinda.ControlVariables![10111].Value);
+        Assert.Equal(500, vinda.ControlVariables[10114].Value);   // held to the setting's maximum
+        Assert.Same(vinda.ControlVariables[10111], vinda.Panel[0][0]);
+        Assert.Same(vinda.ControlVariables[10210], vinda.Panel[0][4]);
+
+        UdpBroadcastService.MessageInputProcessing("<DNG><MSE><1>SET-1,<4826>1,<10208>1,<10705>1</MSE></DNG>", "127.0.0.42");
+        Assert.Same(vinda.ControlVariables[10101], vinda.Panel[0][0]);
+        Assert.Same(vinda.ControlVariables[10291], vinda.Panel[1][8]);
+        Assert.Same(vinda.ControlVariables[10301], vinda.Panel[2][0]);
+    }
+
+    [AvaloniaFact]
+    public void The_panel_buttons_send_their_messages_to_the_machine()
+    {
+        var (vinda, machine) = Harness.ConnectedVinda("CMD-1", "127.0.0.43");
+        vinda.ControlVariables![10208].SetValue(1, true);
+        var panel = new VinduWindow(vinda, Harness.MainWindow);
+
+        panel.RaiseValue.Execute(10101);
+        Assert.Equal("<ZALREREN><MWR><10101><INC></MWR></ZALREREN>", Harness.Read(machine, "<ZALREREN><MWR><10101><INC></MWR></ZALREREN>"));
+        panel.LowerValue.Execute(10105);
+        Assert.Equal("<ZALREREN><MWR><10105><DEC></MWR></ZALREREN>", Harness.Read(machine, "<ZALREREN><MWR><10105><DEC></MWR></ZALREREN>"));
+        panel.ToggleValue.Execute(10208);
+        Assert.Equal("<ZALREREN><MWR><10208>0</MWR></ZALREREN>", Harness.Read(machine, "<ZALREREN><MWR><10208>0</MWR></ZALREREN>"));
+        panel.Pseudobottom.Execute(null);
+        Assert.Equal("<ZALREREN><MKY><GERVIBOTN>1</MKY></ZALREREN>", Harness.Read(machine, "<ZALREREN><MKY><GERVIBOTN>1</MKY></ZALREREN>"));
+        Assert.True(vinda.Pseudobottom);
+        panel.MainSwitch.Execute(null);
+        Assert.Equal("<ZALREREN><MKY><ADALROFI></MKY></ZALREREN>", Harness.Read(machine, "<ZALREREN><MKY><ADALROFI></MKY></ZALREREN>"));
+    }
+
+    [AvaloniaFact]
+    public void The_setting_templates_reach_the_panel_commands()
+    {
+        var (vinda, machine) = Harness.ConnectedVinda("TPL-1", "127.0.0.44");
+        var panel = new VinduWindow(vinda, Harness.MainWindow);
+        var window = new Window { Content = panel };
+        window.Show();
+        Harness.RunUntil(() => panel.GetVisualDescendants().OfType<Button>().Any(b => (b.Content as string) == "+"));
+
+        var raise = panel.GetVisualDescendants().OfType<Button>().First(b => (b.Content as string) == "+");
+        Assert.Same(panel.RaiseValue, raise.Command);
+        raise.Command!.Execute(raise.CommandParameter);
+        Assert.Equal("<ZALREREN><MWR><10101><INC></MWR></ZALREREN>", Harness.Read(machine, "<ZALREREN><MWR><10101><INC></MWR></ZALREREN>"));
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public void Rename_shows_the_new_name_and_an_empty_one_keeps_the_old()
+    {
+        var (vinda, _) = Harness.ConnectedVinda("REN-1", "127.0.0.45");
+
+        Rename(vinda, "Bow reel");
+        Assert.Equal("Bow reel", vinda.Name);
+        var app = (App)Avalonia.Application.Current!;
+        Assert.Equal("Bow reel", app.ConfigurationFile.Vindas.Single(v => v.SerialNumber == "REN-1").Name);
+
+        Rename(vinda, "  ");
+        Assert.Equal("Bow reel", vinda.Name);
+    }
+
+    private static void Rename(Vinda vinda, string name)
+    {
+        var dialog = new RenameVindaDialog(vinda);
+        dialog.Show();
+        dialog.FindControl<TextBox>("NewNameBox")!.Text = name;
+        var ok = dialog.GetVisualDescendants().OfType<Button>().Single(b => (b.Content as string) == "OK");
+        ok.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        Assert.False(dialog.IsVisible);
+    }
+}
