@@ -53,6 +53,20 @@ public class PanelJobTests
     }
 
     [AvaloniaFact]
+    public void Settings_start_and_bootloader_status_are_answered_with_PCC()
+    {
+        var (vinda, machine) = Harness.ConnectedVinda("PCC-1", "127.0.0.46");
+        SharedResources.vinduSockets.Add(vinda.vinduSocket);
+
+        UdpBroadcastService.MessageInputProcessing("<DNG><MSE><INIT>PCC-1</MSE></DNG>", "127.0.0.46");
+        Assert.Equal("<DNG><PCC></DNG>", Harness.Read(machine, "<DNG><PCC></DNG>"));
+        Assert.True(vinda.ConnectionInProgress);
+
+        UdpBroadcastService.MessageInputProcessing("<DNG><BLMST>PCC-1</BLMST></DNG>", "127.0.0.46");
+        Assert.Equal("<DNG><PCC></DNG>", Harness.Read(machine, "<DNG><PCC></DNG>"));
+    }
+
+    [AvaloniaFact]
     public void The_panel_buttons_send_their_messages_to_the_machine()
     {
         var (vinda, machine) = Harness.ConnectedVinda("CMD-1", "127.0.0.43");

@@ -543,7 +543,7 @@ namespace R1Manager.Connection
             if (sIndex > -1 && eIndex > -1)
             {
                 int offset = sIndex + start.Length;
-                int length = eIndex - end.Length - 4;
+                int length = eIndex - offset;
                 if (length < 0 || offset + length > inputString.Length) return;
                 string serialNumber = inputString.Substring(offset, length);
                 int index = UdpBroadcastService.FindVindaBySerial(serialNumber);
