@@ -35,8 +35,6 @@ public class TestAppBuilder
     public static AppBuilder BuildAvaloniaApp()
     {
         File.WriteAllText("appconfig.json", SavedConfig);
-        // The desktop lifetime is in place before App starts, so App opens its main window as it
-        // does in the program.
         // The headless session sets the app up itself; the lifetime is handed in as
         // SetupWithClassicDesktopLifetime does, so App opens its main window as in the program.
         var builder = AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = true });

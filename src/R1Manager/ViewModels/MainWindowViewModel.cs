@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Platform.Storage;
 using Avalonia.Threading;
@@ -99,11 +100,13 @@ public partial class MainWindowViewModel : ObservableObject
         if (Application.Current is App app) app.CurrentUnit = unit;
     }
 
+    private static Window? MainWindow => (Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow;
+
     // Closing the main window saves the settings and disconnects the machines (App.OnQuit).
     [RelayCommand]
     private void Exit()
     {
-        (Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow?.Close();
+        MainWindow?.Close();
     }
 
     public void DisconnectAllVinda()
@@ -121,7 +124,7 @@ public partial class MainWindowViewModel : ObservableObject
     [RelayCommand]
     private async Task UpdateAllConnectedVindas()
     {
-        var window = (Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow;
+        var window = MainWindow;
         if (window is null) return;
         var files = await window.StorageProvider.OpenFilePickerAsync(new FilePickerOpenOptions { AllowMultiple = false });
         var path = files.FirstOrDefault()?.TryGetLocalPath();
