@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Avalonia.Headless.XUnit;
 using R1_Setup;
@@ -62,6 +63,25 @@ public class FirmwareTests
         Assert.Equal(Firmware.Skip(1024), last.Skip(header.Length).Take(476));
 
         Assert.Empty(OTAMessageHelper.PrepareOTAMessageBinary(123, 2, false, 1024));
+    }
+
+    [AvaloniaFact]
+    public void Packets_built_on_two_threads_at_once_equal_the_ones_built_alone()
+    {
+        // Two machines updating at once ask for their packets on their own connection threads.
+        OTAMessageHelper.InitializeLocalFileForUpdate(WriteFirmware("C7-123.bin"));
+        var alone = new[] { OTAMessageHelper.PrepareOTAMessageBinary(123, 0, false, 1024), OTAMessageHelper.PrepareOTAMessageBinary(123, 1, false, 1024) };
+
+        var start = new Barrier(2);
+        bool[] equal = { true, true };
+        var threads = Enumerable.Range(0, 2).Select(t => new Thread(() =>
+        {
+            start.SignalAndWait();
+            for (int i = 0; i < 2000; i++) equal[t] &= OTAMessageHelper.PrepareOTAMessageBinary(123, i % 2, false, 1024).SequenceEqual(alone[i % 2]);
+        })).ToArray();
+        foreach (var thread in threads) thread.Start();
+        foreach (var thread in threads) thread.Join();
+        Assert.Equal(new[] { true, true }, equal);
     }
 
     [AvaloniaFact]

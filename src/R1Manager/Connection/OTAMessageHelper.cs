@@ -88,7 +88,7 @@ public class OTAMessageHelper
                     {
                         byte[] vData = new byte[bytes]; // bytes indicates size of the needed array
 
-                        for (vLineIndex = 0; vLineIndex < bytes; vLineIndex++)
+                        for (int vLineIndex = 0; vLineIndex < bytes; vLineIndex++)
                         {
                             if (bytes == 1024) vData[vLineIndex] = ProgramInfo.ProgramBuffer1024[packetRequested, vLineIndex];
                             else if (bytes == 2048) vData[vLineIndex] = ProgramInfo.ProgramBuffer2048[packetRequested, vLineIndex];
@@ -96,7 +96,7 @@ public class OTAMessageHelper
                         }
 
                         checksum = 0;
-                        for (vLineIndex = 0; vLineIndex < bytes; vLineIndex++)
+                        for (int vLineIndex = 0; vLineIndex < bytes; vLineIndex++)
                         {
                             checksum += vData[vLineIndex];
                         }
@@ -134,7 +134,7 @@ public class OTAMessageHelper
                         // vLastRowLength is set by the size branch above, so a bytes value with no
                         // matching branch reuses the value left over from an earlier call.
                         byte[] vData = new byte[vLastRowLength];
-                        for (vLineIndex = 0; vLineIndex < vLastRowLength; vLineIndex++)
+                        for (int vLineIndex = 0; vLineIndex < vLastRowLength; vLineIndex++)
                         {
                             if (bytes == 1024) vData[vLineIndex] = ProgramInfo.ProgramBuffer1024[packetRequested, vLineIndex];
                             else if (bytes == 2048) vData[vLineIndex] = ProgramInfo.ProgramBuffer2048[packetRequested, vLineIndex];
@@ -142,7 +142,7 @@ public class OTAMessageHelper
                         }
 
                         checksum = 0;
-                        for (vLineIndex = 0; vLineIndex < vLastRowLength; vLineIndex++)
+                        for (int vLineIndex = 0; vLineIndex < vLastRowLength; vLineIndex++)
                         {
                             checksum += vData[vLineIndex];
                         }
