@@ -109,23 +109,33 @@ public class FirmwareTests
         var expected = OTAMessageHelper.PrepareOTAMessageBinary(123, 1, false, 1024);
         Assert.Equal(expected, Harness.ReadBytes(machine, expected.Length));
         Assert.Equal(1, vinda.OtaPacket);
+
+        // Cancel on the panel is sent with the machine's next request, and the update ends.
+        (vinda.OtaUpdateInProgress, vinda.OtaCancel) = (true, true);
+        UdpBroadcastService.MessageInputProcessing("<DNG><OTA><SN>OTA-1</SN><VER>123</VER><PACKET>1</PACKET></OTA></DNG>", "127.0.0.51");
+        Assert.Equal("<ZALREREN><OTA><CANCEL></OTA></ZALREREN>", Harness.Read(machine, "<ZALREREN><OTA><CANCEL></OTA></ZALREREN>"));
+        Assert.False(vinda.OtaUpdateInProgress);
     }
 
     [AvaloniaFact]
-    public void Update_results_set_the_counters_and_OtaResult()
+    public void Update_results_set_the_counters_and_OtaResult_and_end_the_update()
     {
         var (vinda, machine) = Harness.ConnectedVinda("OTA-2", "127.0.0.52");
+        vinda.OtaUpdateInProgress = true;
 
         UdpBroadcastService.MessageInputProcessing("<DNG><OTA><SN>OTA-2</SN><ERROR>CHECKSUM</ERROR><PACKET>3</PACKET></OTA></DNG>", "127.0.0.52");
         Assert.Equal(1, vinda.OtaCrcErrorCount);
+        Assert.False(vinda.OtaUpdateInProgress);
         UdpBroadcastService.MessageInputProcessing("<DNG><OTA><SN>OTA-2</SN><ERROR>COMPARE</ERROR><PACKET>3</PACKET></OTA></DNG>", "127.0.0.52");
         Assert.Equal(1, vinda.OtaCompareErrorCount);
         UdpBroadcastService.MessageInputProcessing("<DNG><OTA><SN>OTA-2</SN><ERROR>TIMEOUT</ERROR><PACKET>3</PACKET></OTA></DNG>", "127.0.0.52");
         Assert.Equal(-1, vinda.OtaResult);
         UdpBroadcastService.MessageInputProcessing("<DNG><OTA><SN>OTA-2</SN><ERROR>ERASE</ERROR><PACKET>3</PACKET></OTA></DNG>", "127.0.0.52");
         Assert.Equal(-2, vinda.OtaResult);
+        vinda.OtaUpdateInProgress = true;
         UdpBroadcastService.MessageInputProcessing("<DNG><OTA><OK></OTA></DNG>", "127.0.0.52");
         Assert.Equal(1, vinda.OtaResult);
+        Assert.False(vinda.OtaUpdateInProgress);
 
         // A failure's box carries the machine's socket: closing it cancels the machine's update.
         Harness.RunUntil(() => Harness.Desktop.Windows.Any(w => w.Title == "CRC Error"));

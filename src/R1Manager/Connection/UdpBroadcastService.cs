@@ -408,6 +408,7 @@ namespace R1Manager.Connection
             if (vinda.OtaCancel)
             {
                 vinda.OtaCancel = false;
+                vinda.OtaUpdateInProgress = false;
                 TcpService.CancelUpdate(unitIPAddress, vinda.vinduSocket);
             }
 
@@ -459,6 +460,7 @@ namespace R1Manager.Connection
             }
             else if ((message.IndexOf("<OK>") > -1))
             {
+                vinda.OtaUpdateInProgress = false;
                 vinda.OtaResult = 1;
             }
         }
@@ -472,18 +474,22 @@ namespace R1Manager.Connection
 
             if (error == "COMPARE")
             {
+                vinda.OtaUpdateInProgress = false;
                 vinda.OtaCompareErrorCount++;
             }
             else if (error == "CHECKSUM")
             {
+                vinda.OtaUpdateInProgress = false;
                 vinda.OtaCrcErrorCount++;
             }
             else if (error == "TIMEOUT" || error == "RETRY TIMEOUT")
             {
+                vinda.OtaUpdateInProgress = false;
                 vinda.OtaResult = -1;
             }
             else if (error == "ERASE")
             {
+                vinda.OtaUpdateInProgress = false;
                 vinda.OtaResult = -2;
             }
         }
