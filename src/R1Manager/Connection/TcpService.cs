@@ -6,6 +6,7 @@ using R1Manager.Shared;
 using R1_Setup;
 using Avalonia.Controls.ApplicationLifetimes;
 using System.Text;
+using System.Globalization;
 using CommunityToolkit.Mvvm.Messaging;
 
 
@@ -35,14 +36,15 @@ public class TcpService
             server = new TcpListener(localAddress, controlPort);
             server.Start();
 
-            // Pending() is polled every 50 ms, so the accept loop never blocks. The actual accept
-            // happens in the new thread.
+            // Pending() is polled every 50 ms, so the accept loop never blocks: AcceptTcpClient is
+            // called only when a connection waits, and returns at once.
             while (true)
                 if (server.Pending())
                 {
-                    // Each pending connection gets its own thread, which calls AcceptTcpClient
-                    // itself.
-                    Thread t = new Thread(new ThreadStart(() => HandleDevice()));
+                    // Each connection is accepted here, so the next poll no longer sees it, and is
+                    // handed to its own thread.
+                    TcpClient client = server.AcceptTcpClient();
+                    Thread t = new Thread(new ThreadStart(() => HandleDevice(client)));
                     t.Start();
                 }
                 else
@@ -59,9 +61,9 @@ public class TcpService
         }
     }
 
-    void HandleDevice()
+    void HandleDevice(TcpClient client)
     {
-        using (var Client = server.AcceptTcpClient())
+        using (var Client = client)
         {
             var vS = new VinduSocket {
                                         MasterClient = Client,
@@ -112,8 +114,9 @@ public class TcpService
             }
             catch (Exception )
             {
-                // On a read error the method returns before the Remove below, so the entry stays
-                // in vinduSockets. The using block still disposes the client.
+                // On a read error the entry leaves vinduSockets here, as after a close below. The
+                // using block disposes the client.
+                vinduSockets.Remove(vS);
                 return;
             }
             vS.MasterStream.Close();
@@ -176,9 +179,9 @@ public class TcpService
     public static void ChangeVindaVariable(string unitIPAddress, VinduSocket vSocket, string id, double value)
     {
         string message = "<ZALREREN><MWR>";
-        // The value is formatted with the current culture, so the decimal separator depends on the
-        // machine's locale.
-        message += $"<{id}>{value}</MWR></ZALREREN>" ;
+        // The value is formatted with the invariant culture, so the decimal separator is a dot
+        // whatever the machine's locale.
+        message += $"<{id}>{value.ToString(CultureInfo.InvariantCulture)}</MWR></ZALREREN>" ;
 
         SendMasterMessage(message, unitIPAddress, vSocket);
 
@@ -188,7 +191,7 @@ public class TcpService
     {
         string message = "<ZALREREN><MWR>";
         // Same as ChangeVindaVariable except that the value is wrapped in angle brackets.
-        message += $"<{id}><{value}></MWR></ZALREREN>";
+        message += $"<{id}><{value.ToString(CultureInfo.InvariantCulture)}></MWR></ZALREREN>";
 
         SendMasterMessage(message, unitIPAddress, vSocket);
 
