@@ -85,13 +85,18 @@ public class TcpService
             // Mark it in progress and disable its button
             try
             {
-                int idx = UdpBroadcastService.FindVindaByIp(vS.UnitIPaddress);
-                if (idx > -1)
+                // Locked as in MessageInputProcessing, so the heartbeat monitor cannot remove a
+                // machine between the lookup and its use.
+                lock (UdpBroadcastService.vinduList)
                 {
-                    var v = UdpBroadcastService.vinduList[idx];
-                    v.TimeOfAttemptedConnection = DateTime.UtcNow;
-                    v.ConnectionInProgress = true;
-                    v.IsButtonEnabled = false;
+                    int idx = UdpBroadcastService.FindVindaByIp(vS.UnitIPaddress);
+                    if (idx > -1)
+                    {
+                        var v = UdpBroadcastService.vinduList[idx];
+                        v.TimeOfAttemptedConnection = DateTime.UtcNow;
+                        v.ConnectionInProgress = true;
+                        v.IsButtonEnabled = false;
+                    }
                 }
             }
             catch (Exception ex)

@@ -66,16 +66,21 @@ namespace R1Manager.Connection
         {
             while (monitoringHeartbeats)
             {
-                for (int i = vinduList.Count - 1; i >= 0; i--)
+                // The list is locked as in MessageInputProcessing, so no message is handled while a
+                // machine leaves it.
+                lock (vinduList)
                 {
-                    Vinda vinda = vinduList[i];
-                    // Skip vindas with an OTA update in progress
-                    if (vinda.OtaUpdateInProgress)
-                        continue;
-                    if (((DateTime.UtcNow) - vinda.TimeOfHeartbeat).TotalSeconds > 15)
+                    for (int i = vinduList.Count - 1; i >= 0; i--)
                     {
-                        DisconnectVinda(vinda);
-                        vinduList.RemoveAt(i);
+                        Vinda vinda = vinduList[i];
+                        // Skip vindas with an OTA update in progress
+                        if (vinda.OtaUpdateInProgress)
+                            continue;
+                        if (((DateTime.UtcNow) - vinda.TimeOfHeartbeat).TotalSeconds > 15)
+                        {
+                            DisconnectVinda(vinda);
+                            vinduList.RemoveAt(i);
+                        }
                     }
                 }
                 Thread.Sleep(5000);
@@ -150,13 +155,18 @@ namespace R1Manager.Connection
 
         public static void MessageInputProcessing(string inputString, string unitIPAddress)
         {
-            if (inputString.IndexOf("<BST>") > -1) ProcessBroadcastStatus(inputString, unitIPAddress);
-            else if (inputString.IndexOf("<MST>") > -1) ProcessManagementStatus(inputString, unitIPAddress);
-            else if (inputString.IndexOf("<MSE><INIT>") > -1) ProcessInitSettings(inputString, unitIPAddress);
-            else if (inputString.IndexOf("<MSE><1>") > -1) ProcessChanges(inputString, unitIPAddress);
-            else if (inputString.IndexOf("<BLST>") > -1) ProcessBootloaderStatus(inputString, unitIPAddress);
-            else if (inputString.IndexOf("<BLMST>") > -1) ProcessBootloaderManagementStatus(inputString, unitIPAddress);
-            else if (inputString.IndexOf("<OTA>") > -1) ProcessOTA(inputString, unitIPAddress);
+            // The UDP and TCP threads and the heartbeat monitor take turns with the list, so an index
+            // looked up here still points at the same machine when it is used.
+            lock (vinduList)
+            {
+                if (inputString.IndexOf("<BST>") > -1) ProcessBroadcastStatus(inputString, unitIPAddress);
+                else if (inputString.IndexOf("<MST>") > -1) ProcessManagementStatus(inputString, unitIPAddress);
+                else if (inputString.IndexOf("<MSE><INIT>") > -1) ProcessInitSettings(inputString, unitIPAddress);
+                else if (inputString.IndexOf("<MSE><1>") > -1) ProcessChanges(inputString, unitIPAddress);
+                else if (inputString.IndexOf("<BLST>") > -1) ProcessBootloaderStatus(inputString, unitIPAddress);
+                else if (inputString.IndexOf("<BLMST>") > -1) ProcessBootloaderManagementStatus(inputString, unitIPAddress);
+                else if (inputString.IndexOf("<OTA>") > -1) ProcessOTA(inputString, unitIPAddress);
+            }
         }
 
         private static void ProcessBroadcastStatus(string inputString, string unitIPAddress)
