@@ -11,6 +11,7 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -146,7 +147,7 @@ namespace R1Manager.Connection
 
         public static void SendBroadcastMessage(string message, string unitIPAddress)
         {
-            UdpClient udpClient = new UdpClient();
+            using UdpClient udpClient = new UdpClient();
             IPEndPoint ipe = new IPEndPoint(IPAddress.Parse(unitIPAddress), broadcastPort);
             Byte[] senddata = Encoding.ASCII.GetBytes(message);
             _ = udpClient.Send(senddata, senddata.Length, ipe);
@@ -189,7 +190,7 @@ namespace R1Manager.Connection
                         string requestL2SUpdate = elements[5];
                         string programVersion = elements[6];
 
-                        double numericTmpValue = Convert.ToDouble(depth);
+                        double numericTmpValue = Convert.ToDouble(depth, CultureInfo.InvariantCulture);
                         int numericBottomValue = Convert.ToInt32(bottom);
                         if (numericBottomValue > 999000) numericBottomValue = 0;
 
@@ -204,7 +205,7 @@ namespace R1Manager.Connection
                         {
                             vinduList[index].TimeOfHeartbeat = DateTime.UtcNow;
                             vinduList[index].MotorStatus = Convert.ToInt32(motorStatus);
-                            vinduList[index].DepthInMM = Convert.ToInt32(depth);
+                            vinduList[index].DepthInMM = Convert.ToInt32(numericTmpValue);
                             vinduList[index].Pseudobottom = pseudoBottom == "1";
                             vinduList[index].Bottom = numericBottomValue;
                             vinduList[index].IpAddress = unitIPAddress;
@@ -220,7 +221,7 @@ namespace R1Manager.Connection
                                 SerialNumber = serialNumber,
                                 TimeOfHeartbeat = DateTime.UtcNow,
                                 MotorStatus = Convert.ToInt32(motorStatus),
-                                DepthInMM = Convert.ToInt32(depth),
+                                DepthInMM = Convert.ToInt32(numericTmpValue),
                                 Pseudobottom = pseudoBottom == "1",
                                 Bottom = numericBottomValue,
                                 IpAddress = unitIPAddress,
@@ -283,7 +284,7 @@ namespace R1Manager.Connection
                         {
                             foreach (VinduSocket vSocket in SharedResources.vinduSockets)
                             {
-                                if (vSocket.UnitIPaddress == unitIPAddress || vSocket.Active)
+                                if (vSocket.UnitIPaddress == unitIPAddress && vSocket.Active)
                                 {
                                     vSocket.SerialNumber = serialNumber;
                                     vinduList[index].vinduSocket = vSocket;
@@ -387,7 +388,6 @@ namespace R1Manager.Connection
                     string[] setting2 = setting.Split(",");
                     if (setting2.Length < 2 || !int.TryParse(setting2[0], out int index) || !int.TryParse(setting2[1], out int value))
                         continue;
-                    vinda.SetControlVariableFromVinda(index, value);
                     VindaVariable vindaVariable = vinda.GetControlVariable(index);
 
                     if (vindaVariable.GetValue() == value)
