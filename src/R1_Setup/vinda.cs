@@ -236,9 +236,8 @@ namespace R1_Setup
             set
             {
                 _vindaConnected = value;
-                // Sets the field directly, so listeners of ReconnectAvailable get no change
-                // notification from this setter.
-                _reconnectAvailable = !value;
+                // Through the property, so listeners of ReconnectAvailable are notified too.
+                ReconnectAvailable = !value;
                 OnPropertyChanged("VindaConnected");
             } 
         }
@@ -553,6 +552,7 @@ namespace R1_Setup
                     _otaPacket = value;
                     OnPropertyChanged(nameof(OtaPacket));
                     OnPropertyChanged(nameof(OtaStatusText));
+                    OnPropertyChanged(nameof(OtaProgress));
                 }
             }
         }
@@ -566,6 +566,7 @@ namespace R1_Setup
                     _otaTotalPackets = value;
                     OnPropertyChanged(nameof(OtaTotalPackets));
                     OnPropertyChanged(nameof(OtaStatusText));
+                    OnPropertyChanged(nameof(OtaProgress));
                 }
             }
         }
