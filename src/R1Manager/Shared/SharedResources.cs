@@ -128,6 +128,7 @@ namespace R1Manager.Shared
                     vinda.Panel[1][6] = null;
                     vinda.Panel[1][7] = null;
                     vinda.Panel[1][8] = null;
+                    vinda.Panel[1][9] = null;
                     break;
                 case 6://Mackerel
                     vinda.Panel[0][0] = vinda.ControlVariables[10111];
@@ -144,6 +145,7 @@ namespace R1Manager.Shared
                     vinda.Panel[1][6] = null;
                     vinda.Panel[1][7] = null;
                     vinda.Panel[1][8] = null;
+                    vinda.Panel[1][9] = null;
                     break;
                 case 10://Line Haul
                     vinda.Panel[0][0] = vinda.ControlVariables[10102];
@@ -160,6 +162,7 @@ namespace R1Manager.Shared
                     vinda.Panel[1][6] = null;
                     vinda.Panel[1][7] = null;
                     vinda.Panel[1][8] = null;
+                    vinda.Panel[1][9] = null;
                     break;
                 case 12://Mackerel Belt
                     vinda.Panel[0][0] = vinda.ControlVariables[10111];
@@ -176,6 +179,7 @@ namespace R1Manager.Shared
                     vinda.Panel[1][6] = null;
                     vinda.Panel[1][7] = null;
                     vinda.Panel[1][8] = null;
+                    vinda.Panel[1][9] = null;
                     break;
                 // Every fishing method without its own case lands here, including values outside 1
                 // to 15.
