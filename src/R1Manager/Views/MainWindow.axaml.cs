@@ -177,11 +177,11 @@ namespace R1Manager.Views
                     }
                 }
 
-                // A drop outside every item falls back to the last index, which passes through the
-                // decrement above. With an empty list this stays -1 and is rejected by the check
-                // below.
+                // A drop outside every item falls back to the index after the last, which the
+                // decrement below turns into the last place. With an empty list the dragged item
+                // is not found and the drop is rejected by the check below.
                 if (_vindaDropIndex == -1)
-                    _vindaDropIndex = UdpBroadcastService.vinduList.Count - 1;
+                    _vindaDropIndex = UdpBroadcastService.vinduList.Count;
 
                 // persist into vinduList
                 var collection = UdpBroadcastService.vinduList;
