@@ -10,17 +10,18 @@ namespace R1Manager.Coverters
         {
             if (value is int intValue)
             {
+                // Rounded as the double branch below: whole units from 100 on, else one decimal.
                 if ((Avalonia.Application.Current as App)?.CurrentUnit == "ft")
                 {
-                    return ((intValue) / 305).ToString() + " ft";
+                    return Math.Round(intValue / 305.0, intValue >= 30500 ? 0 : 1).ToString() + " ft";
                 }
                 else if ((Avalonia.Application.Current as App)?.CurrentUnit == "fa")
                 {
-                    return ((intValue) / 1829).ToString() + " fa";
+                    return Math.Round(intValue / 1829.0, intValue >= 182900 ? 0 : 1).ToString() + " fa";
                 }
                 else
                 {
-                    return ((intValue) / 1000).ToString() + " m";
+                    return Math.Round(intValue / 1000.0, intValue >= 100000 ? 0 : 1).ToString() + " m";
                 }
             }
             if (value is double doubleValue)
