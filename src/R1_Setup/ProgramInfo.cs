@@ -136,7 +136,7 @@ namespace R1_Setup
         {
             try
             {
-                HttpClient _client = new HttpClient();
+                using HttpClient _client = new HttpClient();
                 Task<byte[]> contentTask = Task.Run(() => _client.GetByteArrayAsync(FileURI));
                 contentTask.Wait();
                 OriginalFile = contentTask.Result;

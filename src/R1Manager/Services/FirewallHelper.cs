@@ -105,8 +105,9 @@ public static class FirewallHelper
             CreateNoWindow = true
         };
 
-        // Blocks until netsh exits.
-        Process.Start(psi)?.WaitForExit();
+        // Blocks until netsh exits; the process handle is then released.
+        using Process? netsh = Process.Start(psi);
+        netsh?.WaitForExit();
     }
 
     /// <summary>
