@@ -103,12 +103,15 @@ public class FirmwareTests
         OTAMessageHelper.InitializeLocalFileForUpdate(WriteFirmware("C7-123.bin"));
         var (vinda, machine) = Harness.ConnectedVinda("OTA-1", "127.0.0.51");
         vinda.TimeOfHeartbeat = DateTime.UtcNow.AddHours(1);
+        bool progressNotified = false;
+        vinda.PropertyChanged += (s, e) => progressNotified |= e.PropertyName == nameof(Vinda.OtaProgress);
 
         UdpBroadcastService.MessageInputProcessing("<DNG><OTA><SN>OTA-1</SN><VER>123</VER><PACKET>1</PACKET></OTA></DNG>", "127.0.0.51");
 
         var expected = OTAMessageHelper.PrepareOTAMessageBinary(123, 1, false, 1024);
         Assert.Equal(expected, Harness.ReadBytes(machine, expected.Length));
         Assert.Equal(1, vinda.OtaPacket);
+        Assert.True(progressNotified);
 
         // Cancel on the panel is sent with the machine's next request, and the update ends.
         (vinda.OtaUpdateInProgress, vinda.OtaCancel) = (true, true);

@@ -6,6 +6,7 @@ using System.Text.RegularExpressions;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
 using R1_Setup;
 using R1Manager.Connection;
 using R1Manager.Coverters;
@@ -41,6 +42,12 @@ public class MainWindowJobTests
         Assert.Equal(12000, vinda.DepthInMM);
         Assert.Equal("DISC-1", vinda.Name);
         Assert.Equal(UdpBroadcastService.vinduList.ToArray(), Harness.ViewModel.VinduList.ToArray());
+
+        // A machine with a program before version 130 reports depth and bottom scaled by 509.
+        UdpBroadcastService.MessageInputProcessing("<DNG><BST>OLD-1,0,50900,0,50900,0,120</BST></DNG>", "127.0.0.2");
+        var old = UdpBroadcastService.vinduList[UdpBroadcastService.FindVindaBySerial("OLD-1")];
+        Assert.Equal(100, old.DepthInMM);
+        Assert.Equal(100, old.Bottom);
     }
 
     [AvaloniaFact]
@@ -75,6 +82,7 @@ public class MainWindowJobTests
             Assert.Equal("ft", app.CurrentUnit);
             Assert.Equal(1, refreshed);
             Assert.Equal("10 ft", converter.Convert(3050, typeof(string), null, null!));
+            Assert.Equal("0.7 ft", converter.Convert(200, typeof(string), null, null!));
 
             viewModel.ChangeToFaCommand.Execute(null);
             Assert.Equal("2 fa", converter.Convert(3658.0, typeof(string), null, null!));
@@ -85,6 +93,7 @@ public class MainWindowJobTests
         }
         Assert.Equal("m", app.CurrentUnit);
         Assert.Equal("3 m", converter.Convert(3050, typeof(string), null, null!));
+        Assert.Equal("1.5 m", converter.Convert(1500, typeof(string), null, null!));
     }
 
     [AvaloniaFact]
@@ -133,5 +142,18 @@ public class MainWindowJobTests
         Assert.Equal(UdpBroadcastService.vinduList.Count - 1, UdpBroadcastService.FindVindaBySerial("ORD-NONE"));
         Harness.RunUntil(() => Harness.ViewModel.VinduList.Count == UdpBroadcastService.vinduList.Count);
         Assert.Equal(UdpBroadcastService.vinduList.ToArray(), Harness.ViewModel.VinduList.ToArray());
+
+        // Dropped below the last machine, the first one moves to the end, and its place is saved.
+        var list = Harness.MainWindow.FindControl<ListBox>("VinduListBox")!;
+        Harness.RunUntil(() => list.ContainerFromIndex(list.ItemCount - 1) is not null);
+        var last = list.ContainerFromIndex(list.ItemCount - 1)!;
+        var below = last.TranslatePoint(new Point(1, last.Bounds.Height + 10), list)!.Value;
+        var first = UdpBroadcastService.vinduList[0];
+        var data = new DataObject();
+        data.Set("vinda", first);
+        list.RaiseEvent(new DragEventArgs(DragDrop.DropEvent, data, list, below, KeyModifiers.None));
+        Assert.Same(first, UdpBroadcastService.vinduList[^1]);
+        var saved = ((App)Application.Current!).ConfigurationFile.Vindas.Single(v => v.SerialNumber == first.SerialNumber);
+        Assert.Equal(UdpBroadcastService.vinduList.Count - 1, saved.Order);
     }
 }

@@ -1,4 +1,9 @@
+using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
@@ -21,17 +26,56 @@ public class PanelJobTests
         // TcpService.HandleDevice registers each accepted connection by the machine's address.
         var (socket, _) = Harness.Loopback("127.0.0.41");
         SharedResources.vinduSockets.Add(socket);
+        // Another machine's socket, registered later, is not this machine's.
+        var (other, _) = Harness.Loopback("127.0.0.49");
+        SharedResources.vinduSockets.Add(other);
+        var vinda = UdpBroadcastService.vinduList[UdpBroadcastService.FindVindaBySerial("CONN-1")];
+        bool reconnectNotified = false;
+        vinda.PropertyChanged += (s, e) => reconnectNotified |= e.PropertyName == nameof(Vinda.ReconnectAvailable);
 
         UdpBroadcastService.MessageInputProcessing("<DNG><MST>CONN-1,4,15000,1,60000,245,200,63</MST></DNG>", "127.0.0.41");
 
-        var vinda = UdpBroadcastService.vinduList[UdpBroadcastService.FindVindaBySerial("CONN-1")];
         Assert.True(vinda.VindaConnected);
+        Assert.Equal("NEW", other.SerialNumber);
         Assert.Same(socket, vinda.vinduSocket);
         Assert.Equal("CONN-1", socket.SerialNumber);
         Assert.Equal(15000, vinda.DepthInMM);
         Assert.Equal(24.5, vinda.Volt);
         Assert.Equal(6.3, vinda.Amper);
         Assert.True(vinda.Pseudobottom);
+        Assert.True(reconnectNotified);
+    }
+
+    [AvaloniaFact]
+    public void A_machine_connecting_to_the_listener_is_accepted_once_and_joined()
+    {
+        _ = Harness.MainWindow;
+        UdpBroadcastService.MessageInputProcessing("<DNG><BST>TCP-1,0,0,0,0,0,150</BST></DNG>", "127.0.0.1");
+        var vinda = UdpBroadcastService.vinduList[UdpBroadcastService.FindVindaBySerial("TCP-1")];
+        // No Ethernet interface shares 127.0.0.0/24, so the listener takes the address FindIP stores.
+        SharedResources.masterIPAddress = "127.0.0.1";
+        var service = new TcpService();
+        new Thread(() => service.StartTcpService("127.0.0.1")) { IsBackground = true }.Start();
+        TcpClient? machine = null;
+        // Each connection is accepted once: no thread is left waiting in accept after it.
+        for (int i = 0; i < 10; i++)
+        {
+            machine?.Close();
+            Harness.RunUntil(() => { try { machine = new TcpClient("127.0.0.1", TcpService.controlPort); return true; } catch (SocketException) { return false; } });
+            Harness.RunUntil(() => SharedResources.vinduSockets.ToArray().Count(s => s.UnitIPaddress == "127.0.0.1") == 1);
+            Assert.DoesNotContain(Directory.GetDirectories("/proc/self/task"), WaitsInAccept);
+        }
+
+        machine!.GetStream().Write(Encoding.ASCII.GetBytes("<DNG><MST>TCP-1,0,0,0,0,251,0,3</MST></DNG>"));
+        Harness.RunUntil(() => vinda.VindaConnected);
+        Assert.Contains(vinda.vinduSocket, SharedResources.vinduSockets);
+        Assert.Equal("TCP-1", vinda.vinduSocket.SerialNumber);
+    }
+
+    private static bool WaitsInAccept(string thread)
+    {
+        try { return File.ReadAllText(thread + "/wchan") == "inet_csk_accept"; }
+        catch (IOException) { return false; }   // the thread has ended
     }
 
     [AvaloniaFact]
@@ -50,6 +94,11 @@ public class PanelJobTests
         Assert.Same(vinda.ControlVariables[10101], vinda.Panel[0][0]);
         Assert.Same(vinda.ControlVariables[10291], vinda.Panel[1][8]);
         Assert.Same(vinda.ControlVariables[10301], vinda.Panel[2][0]);
+
+        // Squid leaves the default layout's last control out.
+        UdpBroadcastService.MessageInputProcessing("<DNG><MSE><1>SET-1,<4826>5</MSE></DNG>", "127.0.0.42");
+        Assert.Same(vinda.ControlVariables[10210], vinda.Panel[1][2]);
+        Assert.Null(vinda.Panel[1][9]);
     }
 
     [AvaloniaFact]
@@ -79,6 +128,12 @@ public class PanelJobTests
         Assert.Equal("<ZALREREN><MWR><10105><DEC></MWR></ZALREREN>", Harness.Read(machine, "<ZALREREN><MWR><10105><DEC></MWR></ZALREREN>"));
         panel.ToggleValue.Execute(10208);
         Assert.Equal("<ZALREREN><MWR><10208>0</MWR></ZALREREN>", Harness.Read(machine, "<ZALREREN><MWR><10208>0</MWR></ZALREREN>"));
+        // A value goes out with a dot on a machine whose locale writes a comma.
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("is-IS");
+        try { TcpService.ChangeVindaVariable(vinda.IpAddress!, vinda.vinduSocket, "10104", 2.5); }
+        finally { CultureInfo.CurrentCulture = culture; }
+        Assert.Equal("<ZALREREN><MWR><10104>2.5</MWR></ZALREREN>", Harness.Read(machine, "<ZALREREN><MWR><10104>2.5</MWR></ZALREREN>"));
         panel.Pseudobottom.Execute(null);
         Assert.Equal("<ZALREREN><MKY><GERVIBOTN>1</MKY></ZALREREN>", Harness.Read(machine, "<ZALREREN><MKY><GERVIBOTN>1</MKY></ZALREREN>"));
         Assert.True(vinda.Pseudobottom);
