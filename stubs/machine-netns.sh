@@ -17,6 +17,9 @@ case $action in
 up)
     if ! ip link show $bridge >/dev/null 2>&1; then
         ip link add $bridge type bridge
+        # A fixed address: otherwise the bridge takes its lowest port's, so a machine joining or
+        # leaving would leave the others sending to a stale one until their ARP entry expires.
+        ip link set $bridge address 02:87:00:00:00:01
         ip addr add 10.87.0.1/24 dev $bridge
         ip link set $bridge up
     fi
