@@ -79,8 +79,9 @@ public class TcpService
             if (pos > -1) vS.UnitIPaddress = vS.UnitIPaddress.Substring(0, pos);
 
             // The socket is registered before any data is read, so commands can be sent to the
-            // unit while its reads are still pending.
-            SharedResources.vinduSockets.Add(vS);
+            // unit while its reads are still pending. vinduSockets is changed under the lock that
+            // MessageInputProcessing holds while it reads it.
+            lock (UdpBroadcastService.vinduList) SharedResources.vinduSockets.Add(vS);
 
             // Mark it in progress and disable its button
             try
@@ -121,13 +122,13 @@ public class TcpService
             {
                 // On a read error the entry leaves vinduSockets here, as after a close below. The
                 // using block disposes the client.
-                vinduSockets.Remove(vS);
+                lock (UdpBroadcastService.vinduList) vinduSockets.Remove(vS);
                 return;
             }
             vS.MasterStream.Close();
             vS.MasterClient.Close();
 
-            vinduSockets.Remove(vS);
+            lock (UdpBroadcastService.vinduList) vinduSockets.Remove(vS);
         }
     }
 
