@@ -61,15 +61,24 @@ public class PanelJobTests
         for (int i = 0; i < 10; i++)
         {
             machine?.Close();
+            Harness.RunUntil(() => Sockets().All(s => s.UnitIPaddress != "127.0.0.1"));
             Harness.RunUntil(() => { try { machine = new TcpClient("127.0.0.1", TcpService.controlPort); return true; } catch (SocketException) { return false; } });
-            Harness.RunUntil(() => SharedResources.vinduSockets.ToArray().Count(s => s.UnitIPaddress == "127.0.0.1") == 1);
+            Harness.RunUntil(() => Sockets().Any(s => s.UnitIPaddress == "127.0.0.1"));
             Assert.DoesNotContain(Directory.GetDirectories("/proc/self/task"), WaitsInAccept);
         }
 
         machine!.GetStream().Write(Encoding.ASCII.GetBytes("<DNG><MST>TCP-1,0,0,0,0,251,0,3</MST></DNG>"));
-        Harness.RunUntil(() => vinda.VindaConnected);
-        Assert.Contains(vinda.vinduSocket, SharedResources.vinduSockets);
+        // The status marks the machine connected first and joins its socket after.
+        Harness.RunUntil(() => vinda.vinduSocket != null);
+        Assert.True(vinda.VindaConnected);
+        Assert.Contains(vinda.vinduSocket, Sockets());
         Assert.Equal("TCP-1", vinda.vinduSocket.SerialNumber);
+    }
+
+    // The connection threads change the list under this lock.
+    private static VinduSocket[] Sockets()
+    {
+        lock (UdpBroadcastService.vinduList) return SharedResources.vinduSockets.ToArray();
     }
 
     private static bool WaitsInAccept(string thread)
