@@ -10,6 +10,7 @@ using Avalonia.Platform;
 using Avalonia.Threading;
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
+using R1_Setup.Repositories;
 
 namespace R1_Setup
 {
@@ -747,13 +748,13 @@ namespace R1_Setup
                 // -1 is the default meaning no value, so a reading of exactly -1 is never written
                 // into a control variable.
                 if (val != -1) _controlVariables[id].SetValue(val, true);
-            } else if (id == 7855){
+            } else if (id == JiggingIDRepo.jiggingSystemMarker){
                 // Ids 7855 and 4826 are not registered controls and instead drive the jigging and
                 // fishing system. The dictionary is checked first, so registering either id as a
                 // control would divert it there. Convert.ToInt32 rounds halves to even: 2.5 gives
                 // 2, 3.5 gives 4. Calling without val sets -1.
                 CurrentJiggingSystem = Convert.ToInt32(val);
-            } else if (id == 4826){
+            } else if (id == FishingSystemIDRepo.fishingSystemMarker){
                 CurrentFishingSystem = Convert.ToInt32(val);
             }
         }
@@ -773,9 +774,9 @@ namespace R1_Setup
         {
             // Mirrors the special ids handled in SetControlVariableFromVinda; any other id returns
             // false.
-            if (id == 7855){
+            if (id == JiggingIDRepo.jiggingSystemMarker){
                 return value == _currentJiggingSystem;
-            }else if (id == 4826){
+            }else if (id == FishingSystemIDRepo.fishingSystemMarker){
                 return value == _currentFishingSystem;
             } else return false;
         }

@@ -1,6 +1,7 @@
 using Avalonia;
 using Avalonia.Media.Imaging;
 using R1_Setup;
+using R1_Setup.Repositories;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Net;
@@ -111,7 +112,7 @@ namespace R1Manager.Shared
         {
             switch (vinda.CurrentFishingSystem)
             {
-                case 5://Squid
+                case FishingSystemIDRepo.squid:
                     vinda.Panel[0][0] = vinda.ControlVariables[10131];
                     vinda.Panel[0][1] = vinda.ControlVariables[10132];
                     vinda.Panel[0][2] = vinda.ControlVariables[10133];
@@ -130,7 +131,7 @@ namespace R1Manager.Shared
                     vinda.Panel[1][8] = null;
                     vinda.Panel[1][9] = null;
                     break;
-                case 6://Mackerel
+                case FishingSystemIDRepo.mackerel:
                     vinda.Panel[0][0] = vinda.ControlVariables[10111];
                     vinda.Panel[0][1] = vinda.ControlVariables[10112];
                     vinda.Panel[0][2] = vinda.ControlVariables[10113];
@@ -147,7 +148,7 @@ namespace R1Manager.Shared
                     vinda.Panel[1][8] = null;
                     vinda.Panel[1][9] = null;
                     break;
-                case 10://Line Haul
+                case FishingSystemIDRepo.lineHaul:
                     vinda.Panel[0][0] = vinda.ControlVariables[10102];
                     vinda.Panel[0][1] = vinda.ControlVariables[10141];
                     vinda.Panel[0][2] = null;
@@ -164,7 +165,7 @@ namespace R1Manager.Shared
                     vinda.Panel[1][8] = null;
                     vinda.Panel[1][9] = null;
                     break;
-                case 12://Mackerel Belt
+                case FishingSystemIDRepo.mackerelBelt:
                     vinda.Panel[0][0] = vinda.ControlVariables[10111];
                     vinda.Panel[0][1] = vinda.ControlVariables[10114];
                     vinda.Panel[0][2] = vinda.ControlVariables[10115];
@@ -253,51 +254,51 @@ namespace R1Manager.Shared
             // was.
             switch (vinda.CurrentFishingSystem)
             {
-                case 1://DNG
+                case FishingSystemIDRepo.DNG:
                     // The relative path is opened against the process's current working directory.
                     // A missing file makes the Bitmap constructor throw.
                     vinda.FishingSystemImage = new Bitmap("Assets/DNG_Icon.png");
                     break;
-                case 2://Bait
+                case FishingSystemIDRepo.bait:
                     vinda.FishingSystemImage = new Bitmap("Assets/Bait_Icon.png");
                     break;
-                case 3://Pollock
+                case FishingSystemIDRepo.pollock:
                     vinda.FishingSystemImage = new Bitmap("Assets/Pollock_Icon.png");
                     break;
-                case 4://Step Jig
+                case FishingSystemIDRepo.step:
                     vinda.FishingSystemImage = new Bitmap("Assets/Step_Jigging_Icon.png");
                     break;
-                case 5://Squid
+                case FishingSystemIDRepo.squid:
                     vinda.FishingSystemImage = new Bitmap("Assets/Squid_Icon.png");
                     break;
-                case 6://Mackerel
+                case FishingSystemIDRepo.mackerel:
                     vinda.FishingSystemImage = new Bitmap("Assets/Mackerel_Icon.png");
                     break;
-                case 7://Norwegian FS
+                case FishingSystemIDRepo.norway:
                     vinda.FishingSystemImage = new Bitmap("Assets/Norwegian_FS.png");
                     break;
-                case 8://Faroese FS
+                case FishingSystemIDRepo.faroe:
                     vinda.FishingSystemImage = new Bitmap("Assets/Faroese_FS.png");
                     break;
-                case 9://Brake
+                case FishingSystemIDRepo.brake:
                 vinda.FishingSystemImage = new Bitmap("Assets/Brake_Icon.png");
                     break;
-                case 10://Line Haul
+                case FishingSystemIDRepo.lineHaul:
                     vinda.FishingSystemImage = new Bitmap("Assets/Line_Haul_Icon.png");
                     break;
-                case 11://Mackerel Scotland
+                case FishingSystemIDRepo.mackerelScotland:
                     vinda.FishingSystemImage = new Bitmap("Assets/Mackerel_Scotland_Icon.png");
                     break;
-                case 12://Mackerel Belt
+                case FishingSystemIDRepo.mackerelBelt:
                     vinda.FishingSystemImage = new Bitmap("Assets/Mackerel_Belt_Icon.png");
                     break;
-                case 13://Total Search
+                case FishingSystemIDRepo.search:
                     vinda.FishingSystemImage = new Bitmap("Assets/Total_Search_Icon.png");
                     break;
-                case 14://Search Down
+                case FishingSystemIDRepo.searchDown:
                     vinda.FishingSystemImage = new Bitmap("Assets/Search_Down_Icon.png");
                     break;
-                case 15://Search Up
+                case FishingSystemIDRepo.searchUp:
                     vinda.FishingSystemImage = new Bitmap("Assets/Search_Up_Icon.png");
                     break;
             }
