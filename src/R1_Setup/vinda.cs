@@ -693,8 +693,8 @@ namespace R1_Setup
             {
                 // For CurrentFishingSystem 3 the key is "My.Strings.FishingSystem.3". A missing
                 // key or a non-string resource falls back to "Unknown".
-                string? prefix = $"My.Strings.FishingSystem.{CurrentFishingSystem}";
-                string? translated = Application.Current?.FindResource(prefix) as string;
+                string? key = $"My.Strings.FishingSystem.{CurrentFishingSystem}";
+                string? translated = Application.Current?.FindResource(key) as string;
                 if (string.IsNullOrEmpty(translated)) translated = "Unknown";
                 return translated;
             }

@@ -31,7 +31,7 @@ public class OTAMessageHelper
         byte[] vBytes = new byte[0];
         int checksum;
         // A version of 0 marks "not found". Every later branch tests ProgramVersion > 0.
-        ProgramInfo ProgramInfo = new ProgramInfo { ProgramVersion = 0 };
+        ProgramInfo program = new ProgramInfo { ProgramVersion = 0 };
 
         try
         {
@@ -40,7 +40,7 @@ public class OTAMessageHelper
             {
                 if (programList[i].ProgramVersion == programVersion)
                 {
-                    ProgramInfo = programList[i];
+                    program = programList[i];
                     break;
                 }
             }
@@ -48,15 +48,15 @@ public class OTAMessageHelper
             if (programInfo)
             {
                 string msg;
-                if (ProgramInfo.ProgramVersion > 0)
+                if (program.ProgramVersion > 0)
                 {
                     // This local shadows the static vRows, so building a summary leaves the static
                     // packet state untouched.
                     int vRows = 0;
-                    if (bytes == 1024) { vRows = ProgramInfo.TotalPacketCount1024; }
-                    else if (bytes == 2048) { vRows = ProgramInfo.TotalPacketCount2048; }
-                    else if (bytes == 4096) { vRows = ProgramInfo.TotalPacketCount4096; }
-                    msg = "<ZALREREN><OTA><VER>" + ProgramInfo.ProgramVersion.ToString() + "</VER><SIZE>" + ProgramInfo.FileLength.ToString() + "</SIZE><PACKETS>" + vRows.ToString() + "</PACKETS><CHKSUM>" + ProgramInfo.STMCrcCheckSum.ToString() + "</CHKSUM></OTA></ZALREREN>";
+                    if (bytes == 1024) { vRows = program.TotalPacketCount1024; }
+                    else if (bytes == 2048) { vRows = program.TotalPacketCount2048; }
+                    else if (bytes == 4096) { vRows = program.TotalPacketCount4096; }
+                    msg = "<ZALREREN><OTA><VER>" + program.ProgramVersion.ToString() + "</VER><SIZE>" + program.FileLength.ToString() + "</SIZE><PACKETS>" + vRows.ToString() + "</PACKETS><CHKSUM>" + program.STMCrcCheckSum.ToString() + "</CHKSUM></OTA></ZALREREN>";
                 }
                 else
                 {
@@ -66,21 +66,21 @@ public class OTAMessageHelper
             }
             else
             {
-                if (ProgramInfo.ProgramVersion > 0)
+                if (program.ProgramVersion > 0)
                 {
                     if (bytes == 1024)
                     {
-                        vRows = ProgramInfo.TotalPacketCount1024;
-                        vLastRowLength = ProgramInfo.LastPacketSize1024;
+                        vRows = program.TotalPacketCount1024;
+                        vLastRowLength = program.LastPacketSize1024;
                     }
                     else if (bytes == 2048)
                     {
-                        vRows = ProgramInfo.TotalPacketCount2048;
-                        vLastRowLength = ProgramInfo.LastPacketSize2048;
+                        vRows = program.TotalPacketCount2048;
+                        vLastRowLength = program.LastPacketSize2048;
                     }
                     else if (bytes == 4096)
                     {
-                        (vRows, vLastRowLength) = (ProgramInfo.TotalPacketCount4096, ProgramInfo.LastPacketSize4096);
+                        (vRows, vLastRowLength) = (program.TotalPacketCount4096, program.LastPacketSize4096);
                     }
                     // Only the last packet can be short. Every earlier index sends exactly bytes
                     // of data, and an index past the last returns an empty array.
@@ -90,9 +90,9 @@ public class OTAMessageHelper
 
                         for (int vLineIndex = 0; vLineIndex < bytes; vLineIndex++)
                         {
-                            if (bytes == 1024) vData[vLineIndex] = ProgramInfo.ProgramBuffer1024[packetRequested, vLineIndex];
-                            else if (bytes == 2048) vData[vLineIndex] = ProgramInfo.ProgramBuffer2048[packetRequested, vLineIndex];
-                            else if (bytes == 4096) vData[vLineIndex] = ProgramInfo.ProgramBuffer4096[packetRequested, vLineIndex];
+                            if (bytes == 1024) vData[vLineIndex] = program.ProgramBuffer1024[packetRequested, vLineIndex];
+                            else if (bytes == 2048) vData[vLineIndex] = program.ProgramBuffer2048[packetRequested, vLineIndex];
+                            else if (bytes == 4096) vData[vLineIndex] = program.ProgramBuffer4096[packetRequested, vLineIndex];
                         }
 
                         checksum = 0;
@@ -103,7 +103,7 @@ public class OTAMessageHelper
                         // The checksum is the plain byte sum truncated to 16 bits. For example,
                         // 1024 bytes of 0xFF sum to 261120, which becomes 64000.
                         checksum &= 0xFFFF;
-                        string vHeader = "<ZALREREN><OTA><VER>" + ProgramInfo.ProgramVersion.ToString() + "</VER><PACKET>" + packetRequested.ToString() + "</PACKET><SIZE>" + bytes.ToString() + "</SIZE><CHKSUM>" + checksum.ToString() + "</CHKSUM><DATA>";
+                        string vHeader = "<ZALREREN><OTA><VER>" + program.ProgramVersion.ToString() + "</VER><PACKET>" + packetRequested.ToString() + "</PACKET><SIZE>" + bytes.ToString() + "</SIZE><CHKSUM>" + checksum.ToString() + "</CHKSUM><DATA>";
                         string vFooter = "</DATA></OTA></ZALREREN>";
 
                         // Sizing uses the string lengths, which match the byte counts only because
@@ -136,9 +136,9 @@ public class OTAMessageHelper
                         byte[] vData = new byte[vLastRowLength];
                         for (int vLineIndex = 0; vLineIndex < vLastRowLength; vLineIndex++)
                         {
-                            if (bytes == 1024) vData[vLineIndex] = ProgramInfo.ProgramBuffer1024[packetRequested, vLineIndex];
-                            else if (bytes == 2048) vData[vLineIndex] = ProgramInfo.ProgramBuffer2048[packetRequested, vLineIndex];
-                            else if (bytes == 4096) vData[vLineIndex] = ProgramInfo.ProgramBuffer4096[packetRequested, vLineIndex];
+                            if (bytes == 1024) vData[vLineIndex] = program.ProgramBuffer1024[packetRequested, vLineIndex];
+                            else if (bytes == 2048) vData[vLineIndex] = program.ProgramBuffer2048[packetRequested, vLineIndex];
+                            else if (bytes == 4096) vData[vLineIndex] = program.ProgramBuffer4096[packetRequested, vLineIndex];
                         }
 
                         checksum = 0;
@@ -148,7 +148,7 @@ public class OTAMessageHelper
                         }
 
                         checksum &= 0xFFFF;
-                        string vHeader = "<ZALREREN><OTA><VER>" + ProgramInfo.ProgramVersion.ToString() + "</VER><PACKET>" + packetRequested.ToString() + "</PACKET><SIZE>" + vLastRowLength.ToString() + "</SIZE><CHKSUM>" + checksum.ToString() + "</CHKSUM><DATA>";
+                        string vHeader = "<ZALREREN><OTA><VER>" + program.ProgramVersion.ToString() + "</VER><PACKET>" + packetRequested.ToString() + "</PACKET><SIZE>" + vLastRowLength.ToString() + "</SIZE><CHKSUM>" + checksum.ToString() + "</CHKSUM><DATA>";
                         string vFooter = "</DATA></OTA></ZALREREN>";
 
                         vBytes = new byte[vHeader.Length + vLastRowLength + vFooter.Length];

@@ -228,7 +228,7 @@ namespace R1Manager.Connection
                                 BootloaderMode = false,
                                 ProgramVersion = programVersion,
                                 MasterConnected = requestL2SUpdate == "1",
-                                SettingsChanged = (int)UInt32.MinValue
+                                SettingsChanged = 0
                             };
                             AddInSavedOrder(vinda);
                         }
@@ -368,8 +368,7 @@ namespace R1Manager.Connection
             // <DNG><MSE><1>
             string[] parts = inputString.Split("<1>");
             if (parts.Length < 2) return;
-            string tmp = parts[1];
-            string[] settings = tmp.Split(",");
+            string[] settings = parts[1].Split(",");
             string serial = settings[0];
 
             int vindaIndex = UdpBroadcastService.FindVindaBySerial(serial);
@@ -385,8 +384,8 @@ namespace R1Manager.Connection
                         setting = setting.Replace("/MSE>/DNG>", ",");
                     }
                     setting = setting.Replace(">", ",");
-                    string[] setting2 = setting.Split(",");
-                    if (setting2.Length < 2 || !int.TryParse(setting2[0], out int index) || !int.TryParse(setting2[1], out int value))
+                    string[] idAndValue = setting.Split(",");
+                    if (idAndValue.Length < 2 || !int.TryParse(idAndValue[0], out int index) || !int.TryParse(idAndValue[1], out int value))
                         continue;
                     VindaVariable vindaVariable = vinda.GetControlVariable(index);
 
@@ -435,19 +434,17 @@ namespace R1Manager.Connection
                 string[] data = message.Split(",");
                 if (data.Length < 3) return;
 
-                string serial = data[0];
-                if (!int.TryParse(data[1], out int packetId)) return;
-                string packetSizeStr = data[2];
-                if (!int.TryParse(data[2], out int packetSize)) return;
-                vinda.OtaPacket = packetSize;
+                if (!int.TryParse(data[1], out int programVersion)) return;
+                if (!int.TryParse(data[2], out int packetRequested)) return;
+                vinda.OtaPacket = packetRequested;
 
                 byte[] otaMessageBuffer = new byte[1];
-                if (packetSizeStr == "4096")
-                    otaMessageBuffer = OTAMessageHelper.PrepareOTAMessageBinary(packetId, packetSize, false, 4096);
-                else if (packetSizeStr == "2048")
-                    otaMessageBuffer = OTAMessageHelper.PrepareOTAMessageBinary(packetId, packetSize, false, 2048);
+                if (data[2] == "4096")
+                    otaMessageBuffer = OTAMessageHelper.PrepareOTAMessageBinary(programVersion, packetRequested, false, 4096);
+                else if (data[2] == "2048")
+                    otaMessageBuffer = OTAMessageHelper.PrepareOTAMessageBinary(programVersion, packetRequested, false, 2048);
                 else
-                    otaMessageBuffer = OTAMessageHelper.PrepareOTAMessageBinary(packetId, packetSize, false, 1024);
+                    otaMessageBuffer = OTAMessageHelper.PrepareOTAMessageBinary(programVersion, packetRequested, false, 1024);
 
                 TcpService.SendMasterByteMessage(otaMessageBuffer, unitIPAddress, vinda.vinduSocket);
             }
@@ -466,7 +463,7 @@ namespace R1Manager.Connection
                 string errorMessage = data[1];
                 string packetId = data[2];
 
-                HandleCorrectError(serial, errorMessage, packetId);
+                HandleOtaError(serial, errorMessage, packetId);
             }
             else if ((message.IndexOf("<OK>") > -1))
             {
@@ -475,7 +472,7 @@ namespace R1Manager.Connection
             }
         }
 
-        private static void HandleCorrectError(string serial, string error, string packet)
+        private static void HandleOtaError(string serial, string error, string packet)
         {
             int index = FindVindaBySerial(serial);
             if (index == -1) return;
@@ -544,7 +541,7 @@ namespace R1Manager.Connection
                     NewVersion = newVersion,
                     BootloaderMode = true,
                     VindaConnected = true,
-                    SettingsChanged = (int)UInt32.MinValue
+                    SettingsChanged = 0
                 };
                 AddInSavedOrder(vinda);
             }
