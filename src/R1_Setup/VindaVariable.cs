@@ -144,7 +144,7 @@ namespace R1_Setup
 
                         foreach (var provider in app.Resources.MergedDictionaries)
                         {
-                            if (provider != null && provider.TryGetResource(resourceKey, null, out var obj) && obj is string s1 && s1 != null)
+                            if (provider != null && provider.TryGetResource(resourceKey, null, out var obj) && obj is string s1)
                                 return s1;
                             if (provider != null && provider.TryGetResource(resourceKey, null, out var obj2))
                                 return obj2?.ToString() ?? GetFallback(resourceKey);
@@ -182,13 +182,13 @@ namespace R1_Setup
                     if (!string.IsNullOrEmpty(key) && app?.Resources != null)
                     {
                         if (app.Resources.ContainsKey(key))
-                            return app.Resources[key]?.ToString() ?? null;
+                            return app.Resources[key]?.ToString();
                         foreach (var provider in app.Resources.MergedDictionaries)
                         {
-                            if (provider != null && provider.TryGetResource(key, null, out var obj) && obj is string s1 && s1 != null)
+                            if (provider != null && provider.TryGetResource(key, null, out var obj) && obj is string s1)
                                 return s1;
                             if (provider != null && provider.TryGetResource(key, null, out var obj2))
-                                return obj2?.ToString() ?? null;
+                                return obj2?.ToString();
                         }
                     }
                 }

@@ -161,7 +161,7 @@ namespace R1Manager.Views
                 var lb = this.FindControl<ListBox>("VinduListBox");
                 if (lb is null) return;
 
-                int _vindaDropIndex = -1;
+                int newIndex = -1;
                 for (int i = 0; i < lb.ItemCount; i++)
                 {
                     // Unrealised containers return null and are skipped.
@@ -169,10 +169,10 @@ namespace R1Manager.Views
                     if (cont is null) continue;
                     // The position is taken relative to each container, so a hit is any point
                     // inside that container's own bounds.
-                    var pp = e.GetPosition((Visual)cont);
+                    var pp = e.GetPosition(cont);
                     if (pp.X >= 0 && pp.Y >= 0 && pp.X <= cont.Bounds.Width && pp.Y <= cont.Bounds.Height)
                     {
-                        _vindaDropIndex = i;
+                        newIndex = i;
                         break;
                     }
                 }
@@ -180,13 +180,12 @@ namespace R1Manager.Views
                 // A drop outside every item falls back to the index after the last, which the
                 // decrement below turns into the last place. With an empty list the dragged item
                 // is not found and the drop is rejected by the check below.
-                if (_vindaDropIndex == -1)
-                    _vindaDropIndex = UdpBroadcastService.vinduList.Count;
+                if (newIndex == -1)
+                    newIndex = UdpBroadcastService.vinduList.Count;
 
                 // persist into vinduList
                 var collection = UdpBroadcastService.vinduList;
                 var oldIndex = collection.IndexOf(item);
-                var newIndex = _vindaDropIndex;
                 // oldIndex is -1 when the dragged item is no longer in the list, for example after
                 // it was removed during the drag.
                 if (oldIndex != -1 && newIndex != -1)
