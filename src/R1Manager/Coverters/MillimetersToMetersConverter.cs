@@ -8,22 +8,8 @@ namespace R1Manager.Coverters
     {
         public object Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
         {
-            if (value is int intValue)
-            {
-                // Rounded as the double branch below: whole units from 100 on, else one decimal.
-                if ((Avalonia.Application.Current as App)?.CurrentUnit == "ft")
-                {
-                    return Math.Round(intValue / 305.0, intValue >= 30500 ? 0 : 1).ToString() + " ft";
-                }
-                else if ((Avalonia.Application.Current as App)?.CurrentUnit == "fa")
-                {
-                    return Math.Round(intValue / 1829.0, intValue >= 182900 ? 0 : 1).ToString() + " fa";
-                }
-                else
-                {
-                    return Math.Round(intValue / 1000.0, intValue >= 100000 ? 0 : 1).ToString() + " m";
-                }
-            }
+            // An int is rounded as a double: whole units from 100 on, else one decimal.
+            if (value is int intValue) value = (double)intValue;
             if (value is double doubleValue)
             {
                 if ((Avalonia.Application.Current as App)?.CurrentUnit == "ft")
