@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading.Tasks;
+using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using R1_Setup;
 
@@ -216,6 +218,12 @@ public class OTAMessageHelper
     }
 
     /// <summary>
+    /// The error box for a firmware file name without a version number, over owner when given.
+    /// </summary>
+    public static Task ShowInvalidVersionBox(Window? owner, string localFileName) =>
+        MessageBox.Show(owner, "Invalid Version Number in the file name: " + localFileName + "\nFile name should contain \"C7-XXX\" where XXX is the version number", "Error", MessageBox.MessageBoxButtons.Ok, "", null);
+
+    /// <summary>
     /// Loads a firmware file whose name holds the version between the first '-' and the first '.',
     /// for example "C7-123.bin" gives 123. Names that do not fit that pattern are ignored and the
     /// list is left unchanged.
@@ -239,7 +247,7 @@ public class OTAMessageHelper
             }
             catch (Exception ex)
             {
-                MessageBox.Show(null, "Invalid Version Number in the file name: " + localFileName + "\nFile name should contain \"C7-XXX\" where XXX is the version number", "Error", MessageBox.MessageBoxButtons.Ok, "", null);
+                ShowInvalidVersionBox(null, localFileName);
                 // The version error is shown to the user and then rethrown, so nothing is added to
                 // the list.
                 throw ex;

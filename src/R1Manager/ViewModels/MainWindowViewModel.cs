@@ -144,7 +144,7 @@ public partial class MainWindowViewModel : ObservableObject
         var program = OTAMessageHelper.programList.FirstOrDefault();
         if (program is null || program.Filename != Path.GetFileName(path))
         {
-            await MsgBox.MessageBox.Show(window, "Invalid Version Number in the file name: " + Path.GetFileName(path) + "\nFile name should contain \"C7-XXX\" where XXX is the version number", "Error", MsgBox.MessageBox.MessageBoxButtons.Ok, "", null);
+            await OTAMessageHelper.ShowInvalidVersionBox(window, Path.GetFileName(path));
             return;
         }
 
